@@ -113,6 +113,7 @@ namespace RENLEZO
             // Fields that are never reached keep their DataRec defaults, so a short reply gives a
             // record with empty tail fields rather than an error.
             DataRec Rec = new DataRec();
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); //ISO-8859-6 for the Arabic fields
             int S_TRANSSTATUS;
             int len, j;
             string t_buf;
