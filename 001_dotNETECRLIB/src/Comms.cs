@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Timers;
 using System.Threading;
+using InTheHand.Net;
+using InTheHand.Net.Sockets;
 
 namespace dotNET_ECRLIB
 {
@@ -18,6 +20,8 @@ namespace dotNET_ECRLIB
         private const int COMMS_BT = 3;
 
         private static NetworkStream btStream = null;
+
+        private BluetoothClient btClient;
 
         private Logging logging;
 
@@ -133,6 +137,22 @@ namespace dotNET_ECRLIB
             }
             else if (COMMS_TYPE == COMMS_BT)
             {
+                try
+                {
+                    if (btClient == null || !btClient.Connected)
+                    {
+                        btClient = new BluetoothClient();
+                        btClient.Connect(BluetoothAddress.Parse(COMMS_DEST), BT_GUID);
+                        btStream = btClient.GetStream();
+                        btConnStatus = true;
+                        btConnStatus2 = 1;
+                    }
+                    retCode = 1;
+                }
+                catch (Exception exc)
+                {
+                    logging.WriteLog_1(log, exc.Message, fname);
+                }
             }
 
             if (retCode == 1)
@@ -566,6 +586,23 @@ namespace dotNET_ECRLIB
             }
             else if (COMMS_TYPE == COMMS_BT)
             {
+                try
+                {
+                    if (skipBT == 0 && btStream != null)
+                    {
+                        btStream.Close();
+                        btClient.Close();
+                        btStream = null;
+                        btClient = null;
+                        btConnStatus = false;
+                        btConnStatus2 = 0;
+                        retCode = 1;
+                    }
+                }
+                catch (Exception exc)
+                {
+                    logging.WriteLog_1(log, exc.Message, fname);
+                }
             }
 
             if (retCode == 1)

@@ -947,14 +947,14 @@ namespace dotNET_ECRLIB
 
         public static String mirrorMessage()
         {
-            String szMsg = "";
+            String szMsg = MIRROR_MSG;
 
             return szMsg;
         }
 
         public static String mirrorMessageArabic()
         {
-            String szMsg = "";
+            String szMsg = MIRROR_MSG;
 
             return szMsg;
         }
@@ -1208,6 +1208,11 @@ namespace dotNET_ECRLIB
             if (comms != null && COMMS_BT == comms.GetCommsType())
             {
                 comms.OpenConnection(log, szOutFile);
+                if (!btConnTmr.Enabled)
+                {
+                    btConnTmr.Elapsed += btConnTmr_Elapsed;
+                    btConnTmr.Start();
+                }
             }
         }
     }

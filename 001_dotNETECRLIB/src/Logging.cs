@@ -37,6 +37,7 @@ namespace dotNET_ECRLIB
         }
         public void WriteLog_comms(int log, int typ, byte[] dta, int ln)
         {
+            WriteLog_1(log, typ.ToString() + ": " + HexToAscString2(dta, ln), "logs\\" + DateTime.Now.ToString("yyyy-MM-dd") + "__comms.txt");
         }
         private byte[] String2Bytes(string s)
         {
