@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using dotNET_ECRLIB;
 using Newtonsoft.Json.Linq;
@@ -23,6 +24,17 @@ public class NoTerminalTests
     {
         Assert.Equal(0xF0, StartSend("12.50"));
         Assert.Contains("AMOUNT NOT NUMERIC", File.ReadAllText("logs\\" + DateTime.Now.ToString("yyyy-MM-dd") + "__comms.txt"));
+        Assert.Equal(0x01, StartSend("1250"));
+    }
+
+    [Fact]
+    public void BadAddressInAProgramsFirstCallLeavesNoTransactionOpen()
+    {
+        //no address has made the connection object yet, as when a program starts
+        typeof(ECRLIB).GetField("comms", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        byte[] ret = ECRLIB.GetInstance().StartAUCECRTran(B("PUR"), B("123"), B("0123456789"), B("1000"), B("E"), B(" "), B(" "),
+            new byte[] { 0x11 }, B(" "), "PORT1", 1);
+        Assert.Equal(0, ret[0] | ret[1]);
         Assert.Equal(0x01, StartSend("1250"));
     }
 

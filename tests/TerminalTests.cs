@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -68,6 +69,32 @@ public class TerminalTests : IDisposable
         byte[] tid = ECRLIB.GetInstance().checkDevice2("127.0.0.1");
         Assert.Equal(Terminal.TID, Encoding.ASCII.GetString(tid));
         Assert.Equal(7, terminal.EcrType);
+    }
+
+    [Fact]
+    public void CheckDeviceTriesAgainAfterAShortFrame()
+    {
+        listener.Stop();
+        TcpListener echoFirst = new TcpListener(IPAddress.Loopback, 2000);
+        echoFirst.Start();
+        new Thread(() =>
+        {
+            using (TcpClient client = echoFirst.AcceptTcpClient())
+            {
+                NetworkStream io = client.GetStream();
+                io.ReadExactly(new byte[4]);
+                io.Write(new byte[] { 0x02, 0x0B, 0x03, 0x08 });     //the enquiry echoed, and nothing more
+                terminal.Serve(io);
+            }
+        }) { IsBackground = true }.Start();
+        try
+        {
+            Assert.Equal(Terminal.TID, Encoding.ASCII.GetString(ECRLIB.GetInstance().checkDevice2("127.0.0.1")));
+        }
+        finally
+        {
+            echoFirst.Stop();
+        }
     }
 
     [Fact]
@@ -154,6 +181,19 @@ public class TerminalTests : IDisposable
         byte[] oBfr = new byte[20000];
         Assert.Equal(0xFF, StartSend("PUR", oBfr));
         Assert.Contains(terminal.Received, f => f[1] == 0x0F);
+        Assert.Equal("1230123456789000000001000000", Encoding.ASCII.GetString(oBfr, 2, 28));
+    }
+
+    [Fact]
+    public void SpoiledStxIsAnsweredWithNakAndResent()
+    {
+        terminal.SpoilNextStx = true;
+        byte[] oBfr = new byte[20000];
+        Assert.Equal(0xFF, StartSend("PUR", oBfr));
+        lock (terminal.Acks)
+        {
+            Assert.Equal(new byte[] { 0x15, 0x15 }, terminal.Acks.Take(2));
+        }
         Assert.Equal("1230123456789000000001000000", Encoding.ASCII.GetString(oBfr, 2, 28));
     }
 }

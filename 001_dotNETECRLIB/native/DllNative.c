@@ -77,7 +77,7 @@ static void WriteLog_3(int log, const char *txt)
 
     now = time(NULL);
     strftime(fname, sizeof(fname), "logs\\%Y-%m-%d__comms.txt", localtime(&now));
-    strftime(tst, sizeof(tst), "%Y-%m-%d %I:%M:%S", localtime(&now));
+    strftime(tst, sizeof(tst), "%Y-%m-%d %H:%M:%S", localtime(&now));
     fs = fopen(fname, "a");
     if (fs != NULL)
     {

@@ -179,7 +179,7 @@ namespace dotNET_ECRLIB
             {
                 try
                 {
-                    if (!serialPort.IsOpen) serialPort.Open();
+                    if (serialPort != null && !serialPort.IsOpen) serialPort.Open();
 
                     if (serialPort != null)
                     {
@@ -401,26 +401,33 @@ namespace dotNET_ECRLIB
 
                             int numBytes2 = 0;
 
-                            if (COMMS_TYPE == COMMS_SERIAL)
+                            try
                             {
-                                numBytes2 = serialPort.Read(buffer, numBytes, buffer.Length - numBytes);
-                            }
-                            else if (COMMS_TYPE == COMMS_TCP)
-                            {
-                                if (clientSocket != null)
+                                if (COMMS_TYPE == COMMS_SERIAL)
                                 {
-                                    clientSocket.ReceiveTimeout = tout * 1000;
+                                    numBytes2 = serialPort.Read(buffer, numBytes, buffer.Length - numBytes);
+                                }
+                                else if (COMMS_TYPE == COMMS_TCP)
+                                {
+                                    if (clientSocket != null)
+                                    {
+                                        clientSocket.ReceiveTimeout = tout * 1000;
 
-                                    numBytes2 = clientSocket.Receive(buffer, numBytes, buffer.Length - numBytes, SocketFlags.None);
+                                        numBytes2 = clientSocket.Receive(buffer, numBytes, buffer.Length - numBytes, SocketFlags.None);
+                                    }
+                                }
+                                else if (COMMS_TYPE == COMMS_BT)
+                                {
+                                    if (btStream != null)
+                                    {
+                                        btStream.ReadTimeout = tout * 1000;
+                                        numBytes2 = btStream.Read(buffer, numBytes, buffer.Length - numBytes);
+                                    }
                                 }
                             }
-                            else if (COMMS_TYPE == COMMS_BT)
+                            catch (Exception exc)
                             {
-                                if (btStream != null)
-                                {
-                                    btStream.ReadTimeout = tout * 1000;
-                                    numBytes2 = btStream.Read(buffer, numBytes, buffer.Length - numBytes);
-                                }
+                                logging.WriteLog_1(log, exc.Message, fname);
                             }
 
                             numBytes += numBytes2;

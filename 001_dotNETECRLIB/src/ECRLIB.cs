@@ -257,9 +257,9 @@ namespace dotNET_ECRLIB
             logging.WriteLog_1(log, headerString, szOutFile);
 
             //Open connection
-            if (comms.OpenConnection(log, szOutFile) != 0x01)
+            if (comms == null || comms.OpenConnection(log, szOutFile) != 0x01)
             {
-                comms.CloseConnection(log, szOutFile, 1);
+                if (comms != null) comms.CloseConnection(log, szOutFile, 1);
                 fnMirrorMsgCount = 0;
                 MIRROR_MSG = "TRANSACTION END";
                 IN_START_SEND = 0;
@@ -283,6 +283,9 @@ namespace dotNET_ECRLIB
                 if (btConnStatus == false)
                 {
                     logging.WriteLog_1(log, "BT CONNECTION FAILED", szOutFile);
+                    fnMirrorMsgCount = 0;
+                    MIRROR_MSG = "TRANSACTION END";
+                    IN_START_SEND = 0;
                     return 0x01;
                 }
             }
@@ -386,6 +389,7 @@ namespace dotNET_ECRLIB
             //Check txn is 'enquiry' or 'restricted'. If yes, return from here, instead of api waiting for response
             if (fn.CmpBuf(inpdt.Msg_ID, String2Bytes("RES"), 0, 0, 3) == 0 || fn.CmpBuf(inpdt.Msg_ID, String2Bytes("DOW"), 0, 0, 3) == 0)
             {
+                comms.CloseConnection(log, szOutFile, 1);
                 IN_START_SEND = 0;
                 return 0x50;
             }
@@ -572,7 +576,7 @@ namespace dotNET_ECRLIB
                         else if (retryCntr < 4)
                         {
                             ndata = 0;
-                            ndata = comms.SendData(log, szOutFile, new byte[] { 0x06 }, 1);
+                            ndata = comms.SendData(log, szOutFile, new byte[] { 0x15 }, 1);
 
                             logging.WriteLog_1(log, "(SENT NAK)LRC ERROR IN TXN RESPONSE", szOutFile);
                             logging.WriteLog_1(log, "DLL LRC = " + fn.HexToAscString2(new byte[] { lrc }, 1) + "   DATA LEN : " + preRespLn.ToString(), szOutFile);

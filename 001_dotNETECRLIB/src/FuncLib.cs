@@ -60,12 +60,12 @@ namespace dotNET_ECRLIB
                  {
                      high = 0;
                  }
-                 if (pAscii[pos + 1] >= '0' && pAscii[pos + 1] <= '9')
+                 if (i + 1 < len && pAscii[pos + 1] >= '0' && pAscii[pos + 1] <= '9')
                  {
                      low = (byte)(pAscii[pos + 1] & 0x0F);
                  }
-                 else if ((pAscii[pos + 1] >= 'A' && pAscii[pos + 1] <= 'F') ||
-                         (pAscii[pos + 1] >= 'a' && pAscii[pos + 1] <= 'f'))
+                 else if (i + 1 < len && ((pAscii[pos + 1] >= 'A' && pAscii[pos + 1] <= 'F') ||
+                         (pAscii[pos + 1] >= 'a' && pAscii[pos + 1] <= 'f')))
                  {
                      low = (byte)((pAscii[pos + 1] + 9) & 0x0F);
                  }
@@ -153,12 +153,12 @@ namespace dotNET_ECRLIB
 
              len = maxlen;
 
-             if (buf.Length < maxlen)
-                 len = buf.Length;
+             if (buf.Length - pos < maxlen)
+                 len = buf.Length - pos;
 
              for (i = 0; i < len; i++)
              {
-                 if (buf[i] == 0)
+                 if (buf[pos] == 0)
                  {
                      len = i;
 
@@ -193,7 +193,8 @@ namespace dotNET_ECRLIB
 
              for (i = max - 1; i > -1; i--)
              {
-                 dbuf[i] = (byte)(abuf1[i] - 0x30 + (abuf2[i] - 0x30) + carry);
+                 int i1 = i - max + pos1, i2 = i - max + pos2;
+                 dbuf[i] = (byte)((i1 < 0 ? 0 : abuf1[i1] - 0x30) + (i2 < 0 ? 0 : abuf2[i2] - 0x30) + carry);
 
                  if (dbuf[i] > 9)
                  {
@@ -345,7 +346,7 @@ namespace dotNET_ECRLIB
 
              for (i = 0; i < maxlen; i++)
              {
-                 if (buf[pos] == endbyte1 && i < maxlen && buf[pos + 1] == endbyte2)
+                 if (buf[pos] == endbyte1 && i + 1 < maxlen && buf[pos + 1] == endbyte2)
                  {
                      len = i;
 
@@ -402,7 +403,7 @@ namespace dotNET_ECRLIB
                  cnt = (len / 2);
              }
 
-             ln = StrLn(bufHex, 0, cnt);
+             ln = cnt;
              pos = pos2;
 
              for (i = 0; i < ln; i++)
@@ -419,13 +420,13 @@ namespace dotNET_ECRLIB
              pos = pos2;
              for (i = 0; i < ln; i++)
              {
-                 bufHex[pos1++] = (byte)((((bufHex[pos] & 0xF0) >> 4) | 0x30));
+                 bufAscii[pos1++] = (byte)((((bufHex[pos] & 0xF0) >> 4) | 0x30));
 
                  endpos0++;
 
                  if (((bufHex[pos] & 0x0F) <= 9))
                  {
-                     bufHex[pos1++] = (byte)(((bufHex[pos] & 0x0F) | 0x30));
+                     bufAscii[pos1++] = (byte)(((bufHex[pos] & 0x0F) | 0x30));
                      endpos0++;
                  }
                  pos++;
@@ -665,7 +666,7 @@ namespace dotNET_ECRLIB
              byte[] ret = new byte[3];
              for (int i = 0; i < 2; i++)
              {
-                 size += PosVal[i] * (arr[i] & 0x0F);
+                 size += PosVal[i] * (arr[i] <= '9' ? arr[i] - '0' : arr[i] - 'A' + 10);
              }
              ret[0] = (byte)(size / 100);
              ret[1] = (byte)((size % 100) / 10);
@@ -747,7 +748,7 @@ namespace dotNET_ECRLIB
              }
              else
              {
-                 uwBCD = 9999;
+                 uwBCD = unchecked((short)0x9999);
              }
              return uwBCD;
          }
@@ -1102,7 +1103,7 @@ namespace dotNET_ECRLIB
              int pos;
              byte high, low;
 
-             byte[] hex = new byte[len / 2];
+             byte[] hex = new byte[(len + 1) / 2];
              int pos2 = 0;
 
              byte[] pAscii = AdjustBytes(StringToByteArr(asciiString));
@@ -1135,12 +1136,12 @@ namespace dotNET_ECRLIB
                  {
                      high = 0;
                  }
-                 if (pAscii[pos + 1] >= '0' && pAscii[pos + 1] <= '9')
+                 if (i + 1 < len && pAscii[pos + 1] >= '0' && pAscii[pos + 1] <= '9')
                  {
                      low = (byte)(pAscii[pos + 1] & 0x0F);
                  }
-                 else if ((pAscii[pos + 1] >= 'A' && pAscii[pos + 1] <= 'F') ||
-                         (pAscii[pos + 1] >= 'a' && pAscii[pos + 1] <= 'f'))
+                 else if (i + 1 < len && ((pAscii[pos + 1] >= 'A' && pAscii[pos + 1] <= 'F') ||
+                         (pAscii[pos + 1] >= 'a' && pAscii[pos + 1] <= 'f')))
                  {
                      low = (byte)((pAscii[pos + 1] + 9) & 0x0F);
                  }

@@ -8,7 +8,7 @@ namespace dotNET_ECRLIB
         {
             if (log != 1)
                 return;
-            String tst = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.FFF") + ": " + txt + "\n";
+            String tst = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFF") + ": " + txt + "\n";
             FileStream fs = File.Open(fname, FileMode.Append);
             if (fs != null)
             {
@@ -24,7 +24,7 @@ namespace dotNET_ECRLIB
             if (log != 1)
                 return;
             String tat = HexToAscString2(dta, ln);
-            String tst = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.FFF") + ": " + tat + "\n";
+            String tst = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.FFF") + ": " + tat + "\n";
             FileStream fs = File.Open("logs\\" + DateTime.Now.ToString("yyyy-MM-dd") + "__Rcvd.txt", FileMode.Append);
             if (fs != null)
             {

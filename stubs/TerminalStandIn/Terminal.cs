@@ -43,7 +43,9 @@ namespace TerminalStandIn
 
         public int EcrType = 5;                 //until a change-config frame sets another
         public bool SpoilNextLrc = false;
+        public bool SpoilNextStx = false;
         public readonly List<byte[]> Received = new List<byte[]>();
+        public readonly List<byte> Acks = new List<byte>();     //ACK and NAK bytes of the ECR
 
         private int stan = 0;
         private byte[] lastResponse = null;
@@ -108,6 +110,10 @@ namespace TerminalStandIn
                     if (b != 0x02)
                     {
                         Print("<<", new byte[] { (byte)b });     //ACK or NAK of the ECR
+                        lock (Acks)
+                        {
+                            Acks.Add((byte)b);
+                        }
                         continue;
                     }
                     byte[] frame = ReadFrame(io);
@@ -209,6 +215,11 @@ namespace TerminalStandIn
             {
                 sent[sent.Length - 1] ^= 0xFF;
                 SpoilNextLrc = false;
+            }
+            if (SpoilNextStx)
+            {
+                sent[0] ^= 0xFF;
+                SpoilNextStx = false;
             }
             Send(io, sent);
         }
