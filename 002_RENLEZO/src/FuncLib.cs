@@ -53,11 +53,11 @@ public class FuncLib
                 // 10.
                 var = (byte)(((pAscii[j] + 9) << 4) & 0xf0);
             }
-            if (pAscii[j + 1] >= 48 && pAscii[j + 1] <= 57)
+            if (i + 1 < len && pAscii[j + 1] >= 48 && pAscii[j + 1] <= 57)
             {
                 var2 = (byte)(((byte)pAscii[j + 1]) & 0xf);
             }
-            else if ((pAscii[j + 1] >= 65 && pAscii[j + 1] <= 70) || (pAscii[j + 1] >= 97 && pAscii[j + 1] <= 102))
+            else if (i + 1 < len && ((pAscii[j + 1] >= 65 && pAscii[j + 1] <= 70) || (pAscii[j + 1] >= 97 && pAscii[j + 1] <= 102)))
             {
                 var2 = (byte)((pAscii[j + 1] + 9) & 0xf);
             }
@@ -107,7 +107,7 @@ public class FuncLib
             buf[pos++] = 0;
     }
     /// <summary>
-    /// Counts bytes from the start of buf up to the first zero byte, capped at maxlen. For example
+    /// Counts bytes from pos up to the first zero byte, capped at maxlen. For example
     /// "12" followed by a zero with maxlen 5 gives 2.
     /// </summary>
     public int StrLn(byte[] buf, int pos, int maxlen)
@@ -115,7 +115,7 @@ public class FuncLib
         int j = maxlen;
         for (int i=0; i < maxlen; ++i)
         {
-                if (buf[i] == 0)
+                if (buf[pos] == 0)
                 {
                     j = i;
                     break;
@@ -142,13 +142,14 @@ public class FuncLib
         BfAscii(ascAmt2, amt2, 0, pos2, len2);
         j = StrLn(ascAmt1, 0, (len1 * 2));
         k = StrLn(ascAmt2, 0, (len2 * 2));
-        // The width is the longer unpacked length and digits line up by index from the left, so
-        // both amounts need the same width, such as two 6-byte amounts giving 12 digits.
+        // The width is the longer unpacked length and digits line up from the right, the shorter
+        // amount counting as zeros on its left.
         len = j >= k ? j : k;
         int var = 0;
         for (int i = len - 1; i > -1; --i)
         {
-            temp[i] = (byte)((ascAmt1[i] - 48) + (ascAmt2[i] - 48) + var);
+            int i1 = i - len + j, i2 = i - len + k;
+            temp[i] = (byte)((i1 < 0 ? 0 : ascAmt1[i1] - 48) + (i2 < 0 ? 0 : ascAmt2[i2] - 48) + var);
             if (temp[i] > 9)
             {
                 var = 1;
@@ -280,7 +281,7 @@ public class FuncLib
         int j = maxlen;
         for (int i = 0; i < maxlen; ++i)
         {
-            if (buf[pos] == endbyte1 && i < maxlen && buf[pos + 1] == endbyte2)
+            if (buf[pos] == endbyte1 && i + 1 < maxlen && buf[pos + 1] == endbyte2)
             {
                 j = i;
                 break;
@@ -323,8 +324,7 @@ public class FuncLib
         // Converts the digit count to a byte count, rounding up: 16 digits give 8 bytes and 19
         // digits give 10.
         int k = len % 2 <= 0 ? len / 2 : ((len + 1) / 2);
-        // Only bytes before the first 0x00 byte, counted from index 0, are unpacked.
-        int hexPanLen = StrLn(bufHex, 0, k);
+        int hexPanLen = k;
         for (int i = pos2, j = 0; j < hexPanLen; j++, i++)
         {
             // Any nibble of 10 or more in those bytes makes the method return 0 before it writes
@@ -559,9 +559,9 @@ public class FuncLib
         return op;
     }
     /// <summary>
-    /// Computes 36*a+b from the low nibbles of two bytes and splits the result into three decimal
-    /// digit values, not ASCII characters. Digit characters "34" give 3*36+4=112, which becomes
-    /// 1,1,2.
+    /// Computes 36*a+b from two base-36 characters ('0'-'9', 'A'-'Z') and splits the result into
+    /// three decimal digit values, not ASCII characters. "34" gives 3*36+4=112, which becomes 1,1,2,
+    /// and "3F" gives 3*36+15=123.
     /// </summary>
     public byte[] GetActNoFromBase36No(byte[] arr)
     {
@@ -570,7 +570,7 @@ public class FuncLib
         byte[] op = new byte[3];
         for (int i = 0; i < 2; ++i)
         {
-            k += fac[i] * (arr[i] & 0xf);
+            k += fac[i] * (arr[i] <= '9' ? arr[i] - '0' : arr[i] - 'A' + 10);
         }
         op[0] = (byte)(k / 100);
         op[1] = (byte)((k % 100) / 10);
@@ -661,7 +661,7 @@ public class FuncLib
     }
     /// <summary>
     /// Packs a binary value into BCD nibbles: 123 becomes 0x0123 and 4567 becomes 0x4567. Values
-    /// above 9999 return 9999.
+    /// above 9999 return BCD 9999, 0x9999.
     /// </summary>
     public short BinBcdW(short uwBIN)
     {
@@ -685,7 +685,7 @@ public class FuncLib
         }
         else
         {
-            res = 9999;
+            res = unchecked((short)0x9999);
         }
         return res;
     }
