@@ -6,7 +6,7 @@ using Xunit;
 public class NativeTests
 {
     [DllImport("DllNative.dll", CallingConvention = CallingConvention.Cdecl)]
-    static extern int BuildReqMsg(byte[] Txn, byte[] Msg, byte[] Rcpt, byte[] S1, byte[] A1, byte[] A2, byte[] A3,
+    static extern int BuildReqMsg(byte[] Msg_ID, byte[] ECR_No, byte[] ECR_Recpt_No, byte[] Trans_Amt, byte[] A1, byte[] A2, byte[] A3,
         byte[] A4, byte[] A5, int log, byte[] arr, int ecrConst, byte[] CustomData, int CustomDataLn);
 
     [DllImport("DllNative.dll", CallingConvention = CallingConvention.Cdecl)]

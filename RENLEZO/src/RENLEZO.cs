@@ -221,7 +221,7 @@ namespace RENLEZO
                         {
                             // Arabic fields are decoded with the ISO-8859-6 single-byte Arabic
                             // code page, and English fields with ASCII.
-                            Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                            Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                             byte[] pT = new byte[S_TCNAME];
 
                             RENLEZO.fn.ClrIt(pT, 0, S_TCNAME);
@@ -235,7 +235,7 @@ namespace RENLEZO
                             // The cursor still advances a full 32 bytes, whatever length was
                             // decoded.
                             j += S_TCNAME;
-                            Rec.TCNAME_AR = gb2312.GetString(newbyte).Trim();
+                            Rec.TCNAME_AR = arabic.GetString(newbyte).Trim();
                         }
                         if (j < S_TRANSSTATUS)
                         {
@@ -248,13 +248,13 @@ namespace RENLEZO
 
                         if (j < S_TRANSSTATUS)
                         {
-                            Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                            Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                             byte[] pT1 = new byte[S_TCNAME];
 
                             RENLEZO.fn.ClrIt(pT1, 0, S_TCNAME);
                             RENLEZO.fn.MoveIt(pT1, ret, 0, j, S_TCNAME);
                             j += S_TCNAME;
-                            Rec.TCADDR_AR = gb2312.GetString(pT1).Trim();
+                            Rec.TCADDR_AR = arabic.GetString(pT1).Trim();
                         }
                         if (j < S_TRANSSTATUS)
                         {
@@ -265,13 +265,13 @@ namespace RENLEZO
                         }
                         if (j < S_TRANSSTATUS)
                         {
-                            Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                            Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                             byte[] pT2 = new byte[S_TCNAME];
 
                             RENLEZO.fn.ClrIt(pT2, 0, S_TCNAME);
                             RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                             j += S_TCNAME;
-                            Rec.TCCITY_AR = gb2312.GetString(pT2).Trim();
+                            Rec.TCCITY_AR = arabic.GetString(pT2).Trim();
                         }
                         if (j < S_TRANSSTATUS)
                         {
@@ -334,7 +334,7 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 // The buffer size comes from fn.StrLn over 26 bytes of ret at j.
                                 // It is not a fixed width, so only the measured part is decoded.
                                 byte[] pT2 = new byte[fn.StrLn(ret, j, 26)];
@@ -342,7 +342,7 @@ namespace RENLEZO
 
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, pT2.Length);
                                 j += S_CARDTYPE;
-                                Rec.CSH_AR = gb2312.GetString(pT2).Trim();
+                                Rec.CSH_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -355,12 +355,12 @@ namespace RENLEZO
                          
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME;
-                                Rec.TXN_AR = gb2312.GetString(pT2).Trim();
+                                Rec.TXN_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -375,14 +375,14 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME;
 
 
-                                Rec.TXNAMT_TXT_AR = gb2312.GetString(pT2).Trim();
+                                Rec.TXNAMT_TXT_AR = arabic.GetString(pT2).Trim();
                                 // Same override rule as TXN_AR, keyed on the English transaction
                                 // name read just before.
                                 if (Rec.TXN_EN == "REVERSAL") Rec.TXNAMT_TXT_AR = "المبلغ الملغي";
@@ -394,7 +394,7 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 // Copies a 34-byte block and moves the cursor past it. Nothing
                                 // from this block is stored in Rec.
                                 byte[] pT2 = new byte[34];
@@ -422,12 +422,12 @@ namespace RENLEZO
                             // The response texts use a literal 16-byte width for each language.
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[16];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, 16);
                                 j += 16;
-                                Rec.RESP_AR = gb2312.GetString(pT2).Trim();
+                                Rec.RESP_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -442,12 +442,12 @@ namespace RENLEZO
                             // first 32 are decoded.
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME+10;
-                                Rec.RESP_TXT_AR = gb2312.GetString(pT2).Trim();
+                                Rec.RESP_TXT_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -462,12 +462,12 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME;
-                                Rec.SIGN_TXT1_AR = gb2312.GetString(pT2).Trim();
+                                Rec.SIGN_TXT1_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -488,12 +488,12 @@ namespace RENLEZO
 
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME+10;
-                                Rec.SIGN_TXT3_AR = gb2312.GetString(pT2).Trim();
+                                Rec.SIGN_TXT3_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -526,12 +526,12 @@ namespace RENLEZO
 
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j += S_TCNAME;
-                                Rec.AUTH_TXT_AR = gb2312.GetString(pT2).Trim();
+                                Rec.AUTH_TXT_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -559,12 +559,12 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j = j + S_TCNAME;
-                                Rec.FTR_MADA_AR = gb2312.GetString(pT2).Trim();
+                                Rec.FTR_MADA_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -575,12 +575,12 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j = j + S_TCNAME;
-                                Rec.FTR_RCPT_AR = gb2312.GetString(pT2).Trim();
+                                Rec.FTR_RCPT_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -591,12 +591,12 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
                                 j = j + S_TCNAME;
-                                Rec.COPY_STR_AR = gb2312.GetString(pT2).Trim();
+                                Rec.COPY_STR_AR = arabic.GetString(pT2).Trim();
 
 
                             }
@@ -619,12 +619,12 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding gb2312 = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256                                                                                  
+                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256                                                                                  
                                 byte[] pT2 = new byte[42];
                                 RENLEZO.fn.ClrIt(pT2, 0, 42);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, 42);
                                 j += 42;
-                                Rec.CAMPAIGN_AR = gb2312.GetString(pT2).Trim();
+                                Rec.CAMPAIGN_AR = arabic.GetString(pT2).Trim();
                             }
                             if (j < S_TRANSSTATUS)
                             {
@@ -677,22 +677,22 @@ namespace RENLEZO
 
                 // The type bytes are decoded back to text and become MSIGD_String. Example: "PUR"
                 // selects the purchase branch of the parser.
-                String A4_4A_str = Encoding.ASCII.GetString(A4_4A1);
+                String A4_4A1_str = Encoding.ASCII.GetString(A4_4A1);
                 s = "2";
-                dotNET_ECRLIB.ECRLIB dd = new dotNET_ECRLIB.ECRLIB();
+                dotNET_ECRLIB.ECRLIB ecrlib = new dotNET_ECRLIB.ECRLIB();
                 s = "Before Check " + IPPortName;
 
                 // The check result is only recorded as text in c and never tested, so the
                 // transaction starts whatever the check returned.
-                byte[] retcheckdevice = dd.checkDevice2(IPPortName);
+                byte[] retcheckdevice = ecrlib.checkDevice2(IPPortName);
                 c = "CHECK DEVICE TID : " + IPPortName + " >> " + System.Text.Encoding.ASCII.GetString(retcheckdevice);
 
                 s = "3";
-                byte[] ret = dd.StartAUCECRTran(A4_4A1, A4_4A, A4_4B, A4_4C, A4_1, A4_2A, A4_2C, A4_3DE, A4_3G, IPPortName, 1);
+                byte[] ret = ecrlib.StartAUCECRTran(A4_4A1, A4_4A, A4_4B, A4_4C, A4_1, A4_2A, A4_2C, A4_3DE, A4_3G, IPPortName, 1);
                 s = "4";
                 // The message stored in ERROR_MSG on success is the device-check text followed by
                 // " || " and the requested amount.
-                return parseEcrResponse(ret, A4_3DE, A4_4A_str, c + " || " + amount);
+                return parseEcrResponse(ret, A4_3DE, A4_4A1_str, c + " || " + amount);
             }
             catch (Exception ex)
             {

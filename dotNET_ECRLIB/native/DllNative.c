@@ -104,29 +104,29 @@ int Test(int a, int b)
     return a + b;
 }
 
-int BuildReqMsg(byte *Txn, byte *Msg, byte *Rcpt, byte *S1, byte *A1, byte *A2, byte *A3,
+int BuildReqMsg(byte *Msg_ID, byte *ECR_No, byte *ECR_Recpt_No, byte *Trans_Amt, byte *A1, byte *A2, byte *A3,
     byte *A4, byte *A5, int log, byte *arr, int ecrConst, byte *CustomData, int CustomDataLn)
 {
     byte *addfld[5] = { A1, A2, A3, A4, A5 };
     char digits[12];
     int pos, ln, i;
 
-    if (StrLn(Txn, 3) != 3 || !checkRange(Txn, 3, 'A', 'Z'))
+    if (StrLn(Msg_ID, 3) != 3 || !checkRange(Msg_ID, 3, 'A', 'Z'))
     {
         WriteLog_3(log, "BuildReqMsg: MSG ID NOT 3 LETTERS A-Z");
         return 0xF01;
     }
-    if (!PadLeftZeroes(arr + 10, Msg, 3))
+    if (!PadLeftZeroes(arr + 10, ECR_No, 3))
     {
         WriteLog_3(log, "BuildReqMsg: ECR NO NOT NUMERIC");
         return 0xF02;
     }
-    if (!PadLeftZeroes(arr + 13, Rcpt, 10))
+    if (!PadLeftZeroes(arr + 13, ECR_Recpt_No, 10))
     {
         WriteLog_3(log, "BuildReqMsg: ECR RECEIPT NO NOT NUMERIC");
         return 0xF03;
     }
-    if (!PadLeftZeroes(arr + 23, S1, 12))
+    if (!PadLeftZeroes(arr + 23, Trans_Amt, 12))
     {
         WriteLog_3(log, "BuildReqMsg: AMOUNT NOT NUMERIC");
         return 0xF04;
@@ -135,7 +135,7 @@ int BuildReqMsg(byte *Txn, byte *Msg, byte *Rcpt, byte *S1, byte *A1, byte *A2, 
     arr[0] = STX;
     arr[1] = (byte)(ecrConst >> 8);
     arr[2] = (byte)ecrConst;
-    MoveIt(arr, Txn, 3, 0, 3);
+    MoveIt(arr, Msg_ID, 3, 0, 3);
 
     pos = 35;
     for (i = 0; i < 5; i++)
@@ -160,10 +160,10 @@ int BuildReqMsg(byte *Txn, byte *Msg, byte *Rcpt, byte *S1, byte *A1, byte *A2, 
 }
 
 /* The same build as BuildReqMsg, as a dry run that logs nothing */
-int Test2(byte *a, byte *b, byte *c, byte *d, byte *a1, byte *a2, byte *a3,
-    byte *a4, byte *a5, int log, byte *bfr, int cnst, byte *bf2, int ln)
+int Test2(byte *Msg_ID, byte *ECR_No, byte *ECR_Recpt_No, byte *Trans_Amt, byte *A1, byte *A2, byte *A3,
+    byte *A4, byte *A5, int log, byte *arr, int ecrConst, byte *CustomData, int CustomDataLn)
 {
-    return BuildReqMsg(a, b, c, d, a1, a2, a3, a4, a5, 0, bfr, cnst, bf2, ln);
+    return BuildReqMsg(Msg_ID, ECR_No, ECR_Recpt_No, Trans_Amt, A1, A2, A3, A4, A5, 0, arr, ecrConst, CustomData, CustomDataLn);
 }
 
 int ExtractResponse(byte *InBuf, int inLen, byte *outBfr, int ecrType, byte *ECR_No,

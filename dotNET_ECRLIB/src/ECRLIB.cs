@@ -41,12 +41,12 @@ namespace dotNET_ECRLIB
         static extern int Test(int a, int b);
 
         [DllImport("DllNative.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        static extern int Test2(byte[] a, byte[] b, byte[] c,
-             byte[] d, byte[] a1, byte[] a2, byte[] a3,
-             byte[] a4, byte[] a5, int log, byte[] bfr, int cnst, byte[] bf2, int ln);
+        static extern int Test2(byte[] Msg_ID, byte[] ECR_No, byte[] ECR_Recpt_No,
+             byte[] Trans_Amt, byte[] A1, byte[] A2, byte[] A3,
+             byte[] A4, byte[] A5, int log, byte[] arr, int ecrConst, byte[] CustomData, int CustomDataLn);
 
         [DllImport("DllNative.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        static extern int BuildReqMsg(byte[] Txn, byte[] Msg, byte[] Rcpt, byte[] S1, byte[] A1, byte[] A2, byte[] A3,
+        static extern int BuildReqMsg(byte[] Msg_ID, byte[] ECR_No, byte[] ECR_Recpt_No, byte[] Trans_Amt, byte[] A1, byte[] A2, byte[] A3,
              byte[] A4, byte[] A5, int log, byte[] arr, int ecrConst, byte[] CustomData, int CustomDataLn);
 
         [DllImport("DllNative.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
@@ -204,14 +204,14 @@ namespace dotNET_ECRLIB
             byte[] preResp = new byte[MAX_WRITE];
             int outBodyLn = 0;
             int start_cmdLn = 0;
-            int str = 0;
+            int respLn = 0;
             int errCd = 0;
             int retryCntr = 0;
             int preRespLn = 0;
             int retryload = 0;
             int verifyResp = 0;
             byte[] retryArr1 = new byte[50];
-            String szOutFile_comms = "CONFIG_COMMS.txt";
+            String szConfigFile = "CONFIG_COMMS.txt";
             int resptTimeOut_Env = 0;
 
             //Check if directory Logs exists, else create
@@ -419,7 +419,7 @@ namespace dotNET_ECRLIB
                         fn.ClrIt(retryArr1, 0, retryArr1.Length);
 
                         //Take response timeout from file
-                        if (fn.GetBytesFromFile(out retryArr1, szOutFile_comms, 3) == 1)
+                        if (fn.GetBytesFromFile(out retryArr1, szConfigFile, 3) == 1)
                         {
                             resptTimeOut_Env = 0;
                             for (int i = 0; i < 3; i++)
@@ -711,9 +711,9 @@ namespace dotNET_ECRLIB
                 logging.WriteLog_1(log, "SENT ACK FOR TXN RESPONSE", szOutFile);
 
                 //Extract the 'DATA' TAG from response
-                str = ExtractResponse(preResp, preRespLn, Response, ecrType, ECR_No1, ECR_Recpt_No1, Trans_Amt1, verifyResp, Msg_ID1, log);
+                respLn = ExtractResponse(preResp, preRespLn, Response, ecrType, ECR_No1, ECR_Recpt_No1, Trans_Amt1, verifyResp, Msg_ID1, log);
 
-                if (str == 0 && verifyResp == 1)
+                if (respLn == 0 && verifyResp == 1)
                 {
                     logging.WriteLog_1(log, "RETRY RESPONSE FROM TERMINAL NOT VERIFIED", szOutFile);
                     fnMirrorMsgCount = 0;
@@ -727,7 +727,7 @@ namespace dotNET_ECRLIB
                 loadLength = (loadLength | Response[1]);
                 logging.WriteLog_1(log, fn.ByteArrToString_utf(Response, 2, loadLength), szOutFile);
                 logging.WriteLog_1(log, "########## B4 COPYING RESPONSE BYTES (" + loadLength.ToString() + ") TO RESPONSE BUFFER ###########", szOutFile);
-                fn.MoveIt(oBfr, Response, 0, 0, str);
+                fn.MoveIt(oBfr, Response, 0, 0, respLn);
 
                 logging.WriteLog_1(log, "COPIED RESPONSE BYTES TO RESPONSE BUFFER", szOutFile);
                 comms.CloseConnection(log, szOutFile, 1);

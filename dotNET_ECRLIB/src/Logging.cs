@@ -12,11 +12,11 @@ namespace dotNET_ECRLIB
             FileStream fs = File.Open(fname, FileMode.Append);
             if (fs != null)
             {
-                byte[] studentInfo = String2Bytes(tst);
-                fs.Write(studentInfo, 0, studentInfo.Length);
+                byte[] lineBytes = String2Bytes(tst);
+                fs.Write(lineBytes, 0, lineBytes.Length);
                 fs.Flush();
                 fs.Close();
-                studentInfo = null;
+                lineBytes = null;
             }
         }
         public void WriteLog_rcvd(int log, byte[] dta, int ln)
@@ -28,11 +28,11 @@ namespace dotNET_ECRLIB
             FileStream fs = File.Open("logs\\" + DateTime.Now.ToString("yyyy-MM-dd") + "__Rcvd.txt", FileMode.Append);
             if (fs != null)
             {
-                byte[] studentInfo = String2Bytes(tst);
-                fs.Write(studentInfo, 0, studentInfo.Length);
+                byte[] lineBytes = String2Bytes(tst);
+                fs.Write(lineBytes, 0, lineBytes.Length);
                 fs.Flush();
                 fs.Close();
-                studentInfo = null;
+                lineBytes = null;
             }
         }
         public void WriteLog_comms(int log, int typ, byte[] dta, int ln)
