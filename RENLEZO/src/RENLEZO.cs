@@ -205,8 +205,8 @@ namespace RENLEZO
                 // Up to two 0x1D separator bytes are skipped, one check at a time. In the trace
                 // above, two separators move j from 108 to 110, where the Arabic merchant name
                 // starts.
-                if ((j < S_TRANSSTATUS) && (ret[j] == (byte)0x1D)) j++; //TAG1D 分隔符
-                if ((j < S_TRANSSTATUS) && (ret[j] == (byte)0x1D)) j++; //TAG1D 分隔符
+                if ((j < S_TRANSSTATUS) && (ret[j] == 0x1D)) j++; //TAG1D 分隔符
+                if ((j < S_TRANSSTATUS) && (ret[j] == 0x1D)) j++; //TAG1D 分隔符
                 // Only the six listed codes parse the receipt block. Any other type text leaves
                 // Rec with just the header fields.
                 switch (MSIGD_String)
@@ -394,7 +394,6 @@ namespace RENLEZO
                             }
                             if (j < S_TRANSSTATUS)
                             {
-                                Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
                                 // Copies a 34-byte block and moves the cursor past it. Nothing
                                 // from this block is stored in Rec.
                                 byte[] pT2 = new byte[34];
@@ -506,9 +505,8 @@ namespace RENLEZO
                             if (j < S_TRANSSTATUS)
 
                             {
-                                // This block is copied with a UTF-8 encoding object set up, but it
-                                // is only skipped. Nothing is decoded into Rec.
-                                Encoding gb2312 = Encoding.GetEncoding("utf-8");
+                                // This block is copied, but it is only skipped. Nothing is decoded
+                                // into Rec.
                                 byte[] pT2 = new byte[S_TCNAME];
                                 RENLEZO.fn.ClrIt(pT2, 0, S_TCNAME);
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, S_TCNAME);
@@ -643,8 +641,7 @@ namespace RENLEZO
             // to reach any field.
             Rec.STATUS = "SUCCESS";
             Rec.ERROR_MSG = msg;
-            string allCmd = JsonConvert.SerializeObject(Rec);
-            return allCmd;
+            return JsonConvert.SerializeObject(Rec);
         }
 
         /// <summary>

@@ -812,115 +812,82 @@ namespace dotNET_ECRLIB
 
         private String PrepareHeaderForLog(InputData inp)
         {
-            int currIdx = 0;
             String hdrTxt = "TXN: ";
-            currIdx = currIdx + 5;
             hdrTxt = hdrTxt + Bytes2String(inp.Msg_ID);
-            currIdx = currIdx + 3;
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ECR NO: ";
-            currIdx = currIdx + 7;
             hdrTxt = hdrTxt + Bytes2String(inp.ECR_No);
-            currIdx = currIdx + 3;
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ECR RCPT NO: ";
-            currIdx = currIdx + 13;
             hdrTxt = hdrTxt + Bytes2String(inp.ECR_Recpt_No);
-            currIdx = currIdx + 10;
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "TXN AMOUNT: ";
-            currIdx = currIdx + 12;
             hdrTxt = hdrTxt + Bytes2String(inp.Trans_Amt);
-            currIdx = currIdx + 12;
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ADD FIELD1: ";
-            currIdx = currIdx + 12;
             int len = fn.StrLn(inp.addfield1, 0, 50);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield1, 0, len);
-                currIdx = currIdx + len;
             }
             else
             {
                 hdrTxt = hdrTxt + "NONE";
-                currIdx = currIdx + 4;
             }
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ADD FIELD2: ";
-            currIdx = currIdx + 12;
             len = fn.StrLn(inp.addfield2, 0, 50);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield2, 0, len);
-                currIdx = currIdx + len;
             }
             else
             {
                 hdrTxt = hdrTxt + "NONE";
-                currIdx = currIdx + 4;
             }
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
 
             hdrTxt = hdrTxt + "ADD FIELD3: ";
-            currIdx = currIdx + 12;
             len = fn.StrLn(inp.addfield3, 0, 50);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield3, 0, len);
-                currIdx = currIdx + len;
             }
             else
             {
                 hdrTxt = hdrTxt + "NONE";
-                currIdx = currIdx + 4;
             }
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ADD FIELD4: ";
-            currIdx = currIdx + 12;
             len = fn.StrLn(inp.addfield4, 0, 50);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield4, 0, len);
-                currIdx = currIdx + len;
             }
             else
             {
                 hdrTxt = hdrTxt + "NONE";
-                currIdx = currIdx + 4;
             }
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             hdrTxt = hdrTxt + "ADD FIELD5: ";
-            currIdx = currIdx + 12;
             len = fn.StrLn(inp.addfield5, 0, 50);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield5, 0, len);
-                currIdx = currIdx + len;
             }
             else
             {
                 hdrTxt = hdrTxt + "NONE";
-                currIdx = currIdx + 4;
             }
             hdrTxt = hdrTxt + "; ";
-            currIdx = currIdx + 2;
 
             return hdrTxt;
         }
@@ -951,16 +918,12 @@ namespace dotNET_ECRLIB
 
         public static String mirrorMessage()
         {
-            String szMsg = MIRROR_MSG;
-
-            return szMsg;
+            return MIRROR_MSG;
         }
 
         public static String mirrorMessageArabic()
         {
-            String szMsg = MIRROR_MSG;
-
-            return szMsg;
+            return MIRROR_MSG;
         }
 
         public static void sendCancel()

@@ -98,7 +98,7 @@ namespace dotNET_ECRLIB
 
              for (i = 0; i < len; i++)
              {
-                 a = (Byte)((bufHex[pos] & (Byte)0xF0) >> 4);
+                 a = (Byte)((bufHex[pos] & 0xF0) >> 4);
                  b = (Byte)(bufHex[pos] & 0x0F);
 
                  if (a >= 0 && a <= 9)
@@ -510,8 +510,7 @@ namespace dotNET_ECRLIB
          }
          public String ByteArrToString_utf(byte[] Input, int pos, int len)
          {
-             string strr=System.Text.Encoding.UTF8.GetString(Input,pos,len);
-             return strr;
+             return System.Text.Encoding.UTF8.GetString(Input,pos,len);
          }
          public byte[] StringToByteArr(String str)
          {
@@ -531,19 +530,19 @@ namespace dotNET_ECRLIB
              {
                  if ((arr[i] >> 4) >= 0 && (arr[i] >> 4) <= 9)
                  {
-                     strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0')));
+                     strr[k++] = (byte)((arr[i] >> 4) + '0');
                  }
                  else if ((arr[i] >> 4) >= 10 && (arr[i] >> 4) <= 15)
                  {
-                     strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0' + 7)));
+                     strr[k++] = (byte)((arr[i] >> 4) + '0' + 7);
                  }
                  if ((arr[i] & 0x0F) >= 0 && (arr[i] & 0x0F) <= 9)
                  {
-                     strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0')));
+                     strr[k++] = (byte)((arr[i] & 0x0F) + '0');
                  }
                  else if ((arr[i] & 0x0F) >= 0x0A && (arr[i] & 0x0F) <= 0x0F)
                  {
-                     strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0' + 7)));
+                     strr[k++] = (byte)((arr[i] & 0x0F) + '0' + 7);
                  }
              }
              return strr;
@@ -561,19 +560,19 @@ namespace dotNET_ECRLIB
              {
                  if ((arr[i] >> 4) >= 0 && (arr[i] >> 4) <= 9)
                  {
-                     strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0')));
+                     strr[k++] = (byte)((arr[i] >> 4) + '0');
                  }
                  else if ((arr[i] >> 4) >= 10 && (arr[i] >> 4) <= 15)
                  {
-                     strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0' + 7)));
+                     strr[k++] = (byte)((arr[i] >> 4) + '0' + 7);
                  }
                  if ((arr[i] & 0x0F) >= 0 && (arr[i] & 0x0F) <= 9)
                  {
-                     strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0')));
+                     strr[k++] = (byte)((arr[i] & 0x0F) + '0');
                  }
                  else if ((arr[i] & 0x0F) >= 0x0A && (arr[i] & 0x0F) <= 0x0F)
                  {
-                     strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0' + 7)));
+                     strr[k++] = (byte)((arr[i] & 0x0F) + '0' + 7);
                  }
              }
              return System.Text.Encoding.ASCII.GetString(strr);
@@ -655,8 +654,8 @@ namespace dotNET_ECRLIB
              {
                  size += PosVal[i] * (arr[i] & 0x0F);
              }
-             ret[0] = NewBase36Coding[(int)size / 36];
-             ret[1] = NewBase36Coding[(int)size % 36];
+             ret[0] = NewBase36Coding[size / 36];
+             ret[1] = NewBase36Coding[size % 36];
              return ret;
          }
          public byte[] GetActNoFromBase36No(byte[] arr)
@@ -823,8 +822,7 @@ namespace dotNET_ECRLIB
          }
          public byte[] Int2ByteArr(int ii)
          {
-             int nDsz = 0;
-             nDsz = 4;
+             int nDsz = 4;
              byte[] bDat = new byte[nDsz];
              for (int i = 0; i < nDsz; i++)
              {
@@ -945,7 +943,7 @@ namespace dotNET_ECRLIB
 
              for (i = 0; i < len; i++)
              {
-                 if (buf[pos + i] < ' ' || buf[pos + i] > (char)127)
+                 if (buf[pos + i] < ' ' || buf[pos + i] > 127)
                  {
                      ret = 0;
 
@@ -978,7 +976,7 @@ namespace dotNET_ECRLIB
              }
              else
              {
-                 ChrIt(mask, (byte)0x2A, 0, mask.Length);
+                 ChrIt(mask, 0x2A, 0, mask.Length);
                 
                  if (CmpBuf(buf, mask, 6, 0, (ln - 10)) != 0)
                  {
@@ -991,17 +989,15 @@ namespace dotNET_ECRLIB
          public void PadLeftZeroes(byte[] src, int len, out byte[] dest)
          {
              int l, i;
-             byte[] dest3 = new byte[len];
-             dest = dest3;
+             dest = new byte[len];
              l = StrLn(src, 0, src.Length);
              for (i = len - 1; i >= 0; i--)
              {
                  if (l > 0)
-                     dest3[i] = src[--l];
+                     dest[i] = src[--l];
                  else
-                     dest3[i] = 0x30;
+                     dest[i] = 0x30;
              }
-             MoveIt(dest, dest3, 0, 0, len);
          }
          public int GetBytesFromFile(out byte[] buf, String fname, int bytes2Read)
          {

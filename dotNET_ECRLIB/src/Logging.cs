@@ -56,19 +56,19 @@ namespace dotNET_ECRLIB
             {
                 if ((arr[i] >> 4) >= 0 && (arr[i] >> 4) <= 9)
                 {
-                    strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0')));
+                    strr[k++] = (byte)((arr[i] >> 4) + '0');
                 }
                 else if ((arr[i] >> 4) >= 10 && (arr[i] >> 4) <= 15)
                 {
-                    strr[k++] = (byte)((int)(arr[i] >> 4) + (int)(Convert.ToByte('0' + 7)));
+                    strr[k++] = (byte)((arr[i] >> 4) + '0' + 7);
                 }
                 if ((arr[i] & 0x0F) >= 0 && (arr[i] & 0x0F) <= 9)
                 {
-                    strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0')));
+                    strr[k++] = (byte)((arr[i] & 0x0F) + '0');
                 }
                 else if ((arr[i] & 0x0F) >= 0x0A && (arr[i] & 0x0F) <= 0x0F)
                 {
-                    strr[k++] = (byte)((int)(arr[i] & 0x0F) + (int)(Convert.ToByte('0' + 7)));
+                    strr[k++] = (byte)((arr[i] & 0x0F) + '0' + 7);
                 }
             }
             return System.Text.Encoding.ASCII.GetString(strr);
