@@ -61,8 +61,8 @@ namespace RENLEZO
         public static int S_TRDTTM = 12;
 
         /// <summary>
-        /// The Arabic card-type decode uses a literal 26, while the cursor always advances by this
-        /// constant.
+        /// The Arabic card-type decode reads up to this width, while the cursor always advances by
+        /// all of it.
         /// </summary>
         public static int S_CARDTYPE = 26;
 
@@ -335,9 +335,9 @@ namespace RENLEZO
                             if (j < S_TRANSSTATUS)
                             {
                                 Encoding arabic = Encoding.GetEncoding("ISO-8859-6"); //ISO-8859-6  windows-1256
-                                // The buffer size comes from fn.StrLn over 26 bytes of ret at j.
+                                // The buffer size comes from fn.StrLn over S_CARDTYPE bytes of ret at j.
                                 // It is not a fixed width, so only the measured part is decoded.
-                                byte[] pT2 = new byte[fn.StrLn(ret, j, 26)];
+                                byte[] pT2 = new byte[fn.StrLn(ret, j, S_CARDTYPE)];
                                 RENLEZO.fn.ClrIt(pT2, 0, pT2.Length);
 
                                 RENLEZO.fn.MoveIt(pT2, ret, 0, j, pT2.Length);

@@ -472,7 +472,7 @@ namespace dotNET_ECRLIB
                         retryload = 1;
                         continue;
                     }
-                    else if (preResp[0] == 0x02 && preResp[4] == 17)
+                    else if (preResp[0] == STX && preResp[4] == 17)
                     {
                         if (fn.CmpBuf(preResp, String2Bytes("WRONG PIN"), 5, 0, 9) == 0)
                         {
@@ -486,7 +486,7 @@ namespace dotNET_ECRLIB
                         retryload = 1;
                         continue;
                     }
-                    else if (preResp[0] == 0x06 && preResp[1] == 0x02 && preResp[5] == 17)
+                    else if (preResp[0] == 0x06 && preResp[1] == STX && preResp[5] == 17)
                     {
                         //This part is from partner capk setup txn.
                         if (fn.CmpBuf(preResp, String2Bytes("REENTER PIN"), 6, 0, 11) == 0)
@@ -508,9 +508,9 @@ namespace dotNET_ECRLIB
                     //Find ETX pos from right to skip any inner ETX like 0x1c
                     for (etx_pos = preRespLn - 1; etx_pos > 0; etx_pos--)
                     {
-                        if (preResp[etx_pos] == 0x03)
+                        if (preResp[etx_pos] == ETX)
                         {
-                            if (preResp[etx_pos - 1] == 0x03)
+                            if (preResp[etx_pos - 1] == ETX)
                             {
                                 //Inner tlv data ETX found, try to find the actual ETX padded with 0x03
                                 etx_pos--;
@@ -522,7 +522,7 @@ namespace dotNET_ECRLIB
                     for (stx_pos2 = 0; stx_pos2 < preRespLn; stx_pos2++)
                     {
 
-                        if (preResp[stx_pos2] == 0x02 && preResp[stx_pos2 + 3] == 'R' && preResp[stx_pos2 + 4] == 'S' && preResp[stx_pos2 + 5] == 'P')
+                        if (preResp[stx_pos2] == STX && preResp[stx_pos2 + 3] == 'R' && preResp[stx_pos2 + 4] == 'S' && preResp[stx_pos2 + 5] == 'P')
                         {
                             stx_pos = stx_pos2;
                             break;
@@ -532,9 +532,9 @@ namespace dotNET_ECRLIB
 
 
                     byte lrc = fn.CalcLRC(preResp, stx_pos + 1, etx_pos);
-                    if (preResp[0] == 0x02 && preResp[etx_pos] == 0x03 && (fn.CmpBuf(preResp, String2Bytes("MSG"), 1, 0, 3) != 0))
+                    if (preResp[0] == STX && preResp[etx_pos] == ETX && (fn.CmpBuf(preResp, String2Bytes("MSG"), 1, 0, 3) != 0))
                     {
-                        if (preResp[etx_pos + 1] == lrc || preResp[1] == 0x02) //Oct2023-rev4 display not updated for PIN entry timeout
+                        if (preResp[etx_pos + 1] == lrc || preResp[1] == STX) //Oct2023-rev4 display not updated for PIN entry timeout
                         {
                             ackRcvd = true;
                             MIRROR_MSG = "Response Received  ";
@@ -543,16 +543,16 @@ namespace dotNET_ECRLIB
                         }
                     }
 
-                    if (preResp[0] == 0x02 && (fn.CmpBuf(preResp, String2Bytes("MSG"), 1, 0, 3) != 0))
+                    if (preResp[0] == STX && (fn.CmpBuf(preResp, String2Bytes("MSG"), 1, 0, 3) != 0))
                     {
                         MIRROR_MSG = "Waiting for valid response ";
                         logging.WriteLog_1(log, "Invalid Response Received ", szOutFile);
                     }
-                    else if (preResp[0] == 0x02 && preResp[4] == 1 && preResp[5] == 1)
+                    else if (preResp[0] == STX && preResp[4] == 1 && preResp[5] == 1)
                     {
                         logging.WriteLog_1(log, "Junk Data Received ", szOutFile);
                     }
-                    else if (preResp[0] == 0x02 && preResp[4] == 17)  //CRC error 17
+                    else if (preResp[0] == STX && preResp[4] == 17)  //CRC error 17
                     {
                         if (fn.CmpBuf(preResp, String2Bytes("REENTER PIN"), 5, 0, 11) == 0)
                         {
@@ -596,7 +596,7 @@ namespace dotNET_ECRLIB
                                 }
                             }
                         }
-                        else if (preResp[0] == 0x02 && preResp[preRespLn - 2] == 0x03)
+                        else if (preResp[0] == STX && preResp[preRespLn - 2] == ETX)
                         {
 
                             ackRcvd = true;
@@ -626,9 +626,9 @@ namespace dotNET_ECRLIB
                             }
 
                             ndata = 0;
-                            retryArr[0] = 0x02;
+                            retryArr[0] = STX;
                             retryArr[1] = 0x0f;
-                            retryArr[2] = 0x03;
+                            retryArr[2] = ETX;
                             ndata = comms.SendData(log, szOutFile, retryArr, 3);
                             verifyResp = 1;
                             if (ndata != 3)
@@ -660,7 +660,7 @@ namespace dotNET_ECRLIB
                         }
 
                         ndata = 0;
-                        ndata = comms.SendData(log, szOutFile, new byte[] { 0x02, 0x0F, 0x03 }, 3);
+                        ndata = comms.SendData(log, szOutFile, new byte[] { STX, 0x0F, ETX }, 3);
                         verifyResp = 1;
                         if (ndata != 3)
                         {
@@ -764,10 +764,10 @@ namespace dotNET_ECRLIB
             byte[] CustomData, int CustomDataLn)
         {
             inp.clear();
-            fn.MoveIt(inp.Msg_ID, MsgID, 0, 0, 3);
-            fn.PadLeftZeroes(ECRNo, 3, out inp.ECR_No);
-            fn.PadLeftZeroes(ECRRecptNo, 10, out inp.ECR_Recpt_No);
-            fn.PadLeftZeroes(TxnAmt, 12, out inp.Trans_Amt);
+            fn.MoveIt(inp.Msg_ID, MsgID, 0, 0, InputData.S_Msg_ID);
+            fn.PadLeftZeroes(ECRNo, InputData.S_ECR_No, out inp.ECR_No);
+            fn.PadLeftZeroes(ECRRecptNo, InputData.S_ECR_Recpt_No, out inp.ECR_Recpt_No);
+            fn.PadLeftZeroes(TxnAmt, InputData.S_Trans_Amt, out inp.Trans_Amt);
             fn.MoveIt(inp.addfield1, addfld1, 0, 0, fn.StrLn(addfld1, 0, 24));
             int len = 0;
             if (addfld2 != null)
@@ -829,7 +829,7 @@ namespace dotNET_ECRLIB
             hdrTxt = hdrTxt + "; ";
 
             hdrTxt = hdrTxt + "ADD FIELD1: ";
-            int len = fn.StrLn(inp.addfield1, 0, 50);
+            int len = fn.StrLn(inp.addfield1, 0, InputData.S_addfield);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield1, 0, len);
@@ -841,7 +841,7 @@ namespace dotNET_ECRLIB
             hdrTxt = hdrTxt + "; ";
 
             hdrTxt = hdrTxt + "ADD FIELD2: ";
-            len = fn.StrLn(inp.addfield2, 0, 50);
+            len = fn.StrLn(inp.addfield2, 0, InputData.S_addfield);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield2, 0, len);
@@ -854,7 +854,7 @@ namespace dotNET_ECRLIB
 
 
             hdrTxt = hdrTxt + "ADD FIELD3: ";
-            len = fn.StrLn(inp.addfield3, 0, 50);
+            len = fn.StrLn(inp.addfield3, 0, InputData.S_addfield);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield3, 0, len);
@@ -866,7 +866,7 @@ namespace dotNET_ECRLIB
             hdrTxt = hdrTxt + "; ";
 
             hdrTxt = hdrTxt + "ADD FIELD4: ";
-            len = fn.StrLn(inp.addfield4, 0, 50);
+            len = fn.StrLn(inp.addfield4, 0, InputData.S_addfield);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield4, 0, len);
@@ -878,7 +878,7 @@ namespace dotNET_ECRLIB
             hdrTxt = hdrTxt + "; ";
 
             hdrTxt = hdrTxt + "ADD FIELD5: ";
-            len = fn.StrLn(inp.addfield5, 0, 50);
+            len = fn.StrLn(inp.addfield5, 0, InputData.S_addfield);
             if (len > 0)
             {
                 hdrTxt = hdrTxt + Bytes2String2(inp.addfield5, 0, len);
