@@ -1,7 +1,7 @@
 /*
  * Stand-in for the card-payment terminal, a device this machine lacks. It plays the terminal's
  * side of the ECR protocol over TCP 127.0.0.1:2000, or with --serial PATH on a serial line (the far
- * end of a socat pty pair), so that ECRLIB's jobs can run here. It reads no card and asks no bank:
+ * end of a socat pty pair), so that ECRLIB's calls can run here. It reads no card and asks no bank:
  * every request is approved, and its response is computed from the request. It prints, in hex,
  * each frame it receives (<<) and sends (>>).
  *   dotnet run --project stubs/TerminalStandIn [-- --serial PATH] [--spoil-lrc]
