@@ -450,7 +450,7 @@ namespace dotNET_ECRLIB
 
                         logging.WriteLog_1(log, "RCV MSG THREAD WITH " + resptTimeOut.ToString() + " SEC RESPONSE TIME", szOutFile);
                     }
-                    rcv_chk = comms.ReadData(log, szOutFile, out preResp, resptTimeOut, 1, 2048); ;
+                    rcv_chk = comms.ReadData(log, szOutFile, out preResp, resptTimeOut, 1, 2048);
 
                     if (rcv_chk <= 0)
                     {
